@@ -121,7 +121,7 @@ public class GameTests
         Assert.Equal(1, game.goalText.rectTransform.localScale.x);
 
         Until(() => game.roundState == Rounds.Setup);
-        Assert.Equal(scene.players[0].originPos, scene.players[0].transform.position);
+        Assert.Equal(new Vector3(-20, 0, -4), scene.players[0].transform.position);
         Assert.Equal(game.goodSpawn.position, scene.disc.transform.position);
     }
 
@@ -258,7 +258,7 @@ public class GameTests
         game.ResetRound();
         Assert.False(player.fakeFrisbee.activeSelf);
         Assert.True(player.realFrisbee.useGravity);
-        Assert.Equal(player.originSpeed, player.moveSpeed);
+        Assert.Equal(6, player.moveSpeed);
     }
 
     private static ParticleSystem.Particle[] Particles(ParticleSystem system)
