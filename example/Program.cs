@@ -39,14 +39,7 @@ void Show()
         + (scene.players[i].AIControlled ? " AI" : "") + $" speed {scene.players[i].moveSpeed} label {scene.labels[i].transform.position}");
     AudioSource flight = scene.disc.BGSSource;
     string disc = scene.disc.gameObject.activeSelf ? scene.disc.transform.position + (flight.isPlaying ? $" flight pitch {flight.pitch:0.##} volume {flight.volume:0.##}" : "") : "hidden";
-    IEnumerable<string> confetti = scene.goals.Select(g => string.Join(" ", Particles(g.confetti).Select(p => p.velocity.magnitude.ToString("0.##"))));
+    IEnumerable<string> confetti = scene.goals.Select(g => string.Join(" ", Scene.Particles(g.confetti).Select(p => p.velocity.magnitude.ToString("0.##"))));
     Console.WriteLine($"[{game.roundState}] texts: {string.Join(", ", texts)}; notice \"{game.AIFillNotice.text}\" | players: {string.Join(", ", players)}"
         + $" | camera {game.transform.position} | disc {disc} | confetti {string.Join(" / ", confetti)}");
-}
-
-static ParticleSystem.Particle[] Particles(ParticleSystem system)
-{
-    ParticleSystem.Particle[] particles = new ParticleSystem.Particle[system.particleCount];
-    system.GetParticles(particles);
-    return particles;
 }

@@ -155,6 +155,13 @@ public class Scene
         else GamePad.pads[pad - 1].Buttons.Back = state;
     }
 
+    public static ParticleSystem.Particle[] Particles(ParticleSystem system)
+    {
+        ParticleSystem.Particle[] particles = new ParticleSystem.Particle[system.particleCount];
+        system.GetParticles(particles);
+        return particles;
+    }
+
     private static AudioClip Clip(string name) => new AudioClip { name = name };
 
     private static void Edge(Vector3 position, Vector3 size)

@@ -115,7 +115,7 @@ public class GameTests
 
         Assert.Equal("score", Sounds.Last());
         Assert.Equal(12, scene.players[0].moveSpeed);
-        Assert.Equal(10, Particles(scene.goals[0].confetti)[0].velocity.magnitude, 0.001f);
+        Assert.Equal(10, Scene.Particles(scene.goals[0].confetti)[0].velocity.magnitude, 0.001f);
         Until(() => Sounds.Last() == "endRound");
         Assert.Equal("RED SCORE !", game.goalText.text);
         Assert.Equal(1, game.goalText.rectTransform.localScale.x);
@@ -195,14 +195,14 @@ public class GameTests
         ParticleSystem confetti = scene.goals[0].confetti;
         AnimationCurve curve = confetti.GetComponent<ConfettiBehaviour>().speedCurve;
         float speed = 10 * curve.Evaluate(0.1f);
-        Assert.Equal(speed, Particles(confetti)[0].velocity.magnitude, 0.001f);
+        Assert.Equal(speed, Scene.Particles(confetti)[0].velocity.magnitude, 0.001f);
         Engine.Frame(Scene.FrameTime);
-        Assert.Equal(speed * curve.Evaluate(0.2f), Particles(confetti)[0].velocity.magnitude, 0.001f);
+        Assert.Equal(speed * curve.Evaluate(0.2f), Scene.Particles(confetti)[0].velocity.magnitude, 0.001f);
 
         scene.Wait(1);
-        speed = Particles(confetti)[0].velocity.magnitude;
+        speed = Scene.Particles(confetti)[0].velocity.magnitude;
         scene.Wait(1);
-        Assert.Equal(speed, Particles(confetti)[0].velocity.magnitude);
+        Assert.Equal(speed, Scene.Particles(confetti)[0].velocity.magnitude);
     }
 
     [Fact]
@@ -259,12 +259,5 @@ public class GameTests
         Assert.False(player.fakeFrisbee.activeSelf);
         Assert.True(player.realFrisbee.useGravity);
         Assert.Equal(6, player.moveSpeed);
-    }
-
-    private static ParticleSystem.Particle[] Particles(ParticleSystem system)
-    {
-        ParticleSystem.Particle[] particles = new ParticleSystem.Particle[system.particleCount];
-        system.GetParticles(particles);
-        return particles;
     }
 }
