@@ -91,11 +91,11 @@ public class FrisbeeBehaviour : MonoBehaviour {
 
 
         // If the disc stays off screen for more than outTimerLimit seconds without a break, the
-        // round resets with no scoring team.
+        // round resets with no scoring team, unless the game is won.
         if (viewPos.x < 0 || viewPos.x > 1 || viewPos.y < 0 || viewPos.y > 1)
         {
             outTimer += Time.deltaTime;
-            if (outTimer > outTimerLimit)
+            if (outTimer > outTimerLimit && gameMan.roundState != Rounds.Win)
             {
                 outTimer = 0;
                 gameMan.ResetRound();

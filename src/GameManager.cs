@@ -196,12 +196,13 @@ public class GameManager : MonoBehaviour {
                 transform.position = Vector3.Lerp(transform.position, cameraGamePosition, cameraLerpSpeed);
 
 
-                // Arrival counts once every coordinate shares the target's whole-number floor.
-                if (Mathf.Floor(transform.position.x) == Mathf.Floor(cameraGamePosition.x))
+                // Arrival counts once every coordinate shares the target's whole-number floor or
+                // ceiling, so a coordinate reached from below arrives too.
+                if (Mathf.Floor(transform.position.x) == Mathf.Floor(cameraGamePosition.x) || Mathf.Ceil(transform.position.x) == Mathf.Ceil(cameraGamePosition.x))
                 {
-                    if (Mathf.Floor(transform.position.y) == Mathf.Floor(cameraGamePosition.y))
+                    if (Mathf.Floor(transform.position.y) == Mathf.Floor(cameraGamePosition.y) || Mathf.Ceil(transform.position.y) == Mathf.Ceil(cameraGamePosition.y))
                     {
-                        if (Mathf.Floor(transform.position.z) == Mathf.Floor(cameraGamePosition.z))
+                        if (Mathf.Floor(transform.position.z) == Mathf.Floor(cameraGamePosition.z) || Mathf.Ceil(transform.position.z) == Mathf.Ceil(cameraGamePosition.z))
                         {
                             scoreText.gameObject.SetActive(true);
                             UpdateUI();

@@ -162,6 +162,7 @@ public static class Mathf
     public static float Abs(float f) => Math.Abs(f);
     public static float Min(float a, float b) => Math.Min(a, b);
     public static float Floor(float f) => MathF.Floor(f);
+    public static float Ceil(float f) => MathF.Ceiling(f);
     public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
 }
 

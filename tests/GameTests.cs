@@ -85,6 +85,7 @@ public class GameTests
     [Fact]
     public void WarmUpThenTheFirstCountdown()
     {
+        game.cameraGamePosition = new Vector3(-11, 20.5f, 0.5f); // x is reached from below
         Tutorial(1);
         scene.Press(1, "Start");
         Until(() => game.scoreText.gameObject.activeSelf);
@@ -148,6 +149,7 @@ public class GameTests
         Until(() => game.goalText.gameObject.activeSelf);
         Assert.Equal("BLUE WIN !", game.goalText.text);
         Assert.Equal("win", Sounds.Last());
+        scene.PutDisc(new Vector3(100, 0, 100), Vector3.zero);
         scene.Wait(5);
         Assert.Equal(Rounds.Win, game.roundState);
 
