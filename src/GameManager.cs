@@ -395,7 +395,7 @@ public class GameManager : MonoBehaviour {
         {
             frisbee.position = badSpawn.position;
         }
-        else // On a un null si c'est envoyÃ© par le frisbee
+        else // On a un null si c'est envoyé par le frisbee
         {
             frisbee.position = new Vector3(-11.5f,0f,0f);
         }
