@@ -22,8 +22,8 @@ public class ConfettiBehaviour : MonoBehaviour
         if (time < 1)
         {
             time += Time.deltaTime;
-            int x = confetti.particleCount;
-            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[x];
+            int count = confetti.particleCount;
+            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[count];
             confetti.GetParticles(particles);
             for (int i = 0; i < particles.Length; i++)
             {
@@ -31,7 +31,7 @@ public class ConfettiBehaviour : MonoBehaviour
                 // speed per frame.
                 particles[i].velocity = particles[i].velocity * speedCurve.Evaluate(time*5);
             }
-            confetti.SetParticles(particles, x);
+            confetti.SetParticles(particles, count);
         }
     }
 }
