@@ -11,18 +11,18 @@ Show();
 string line;
 while (running && (line = Console.ReadLine()) != null)
 {
-    string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-    float[] n = w.Skip(1).Select(float.Parse).ToArray();
-    switch (w.FirstOrDefault())
+    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    float[] numbers = words.Skip(1).Select(float.Parse).ToArray();
+    switch (words.FirstOrDefault())
     {
-        case "connect": GamePad.pads[(int)n[0] - 1].IsConnected = true; break;
-        case "disconnect": GamePad.pads[(int)n[0] - 1].IsConnected = false; break;
-        case "start": scene.Press((int)n[0], "Start"); break;
-        case "back": scene.Press((int)n[0], "Back"); break;
+        case "connect": GamePad.pads[(int)numbers[0] - 1].IsConnected = true; break;
+        case "disconnect": GamePad.pads[(int)numbers[0] - 1].IsConnected = false; break;
+        case "start": scene.Press((int)numbers[0], "Start"); break;
+        case "back": scene.Press((int)numbers[0], "Back"); break;
         case "escape": Input.Press("escape"); break;
-        case "wait": scene.Wait(n[0]); break;
-        case "enter": scene.Enter((int)n[0] - 1, (int)n[1] - 1); break;
-        case "disc": scene.PutDisc(new Vector3(n[0], n[1], n[2]), new Vector3(n[3], n[4], n[5])); break;
+        case "wait": scene.Wait(numbers[0]); break;
+        case "enter": scene.Enter((int)numbers[0] - 1, (int)numbers[1] - 1); break;
+        case "disc": scene.PutDisc(new Vector3(numbers[0], numbers[1], numbers[2]), new Vector3(numbers[3], numbers[4], numbers[5])); break;
         case "hit": scene.disc.gameObject.SendMessage("OnCollisionEnter"); break;
         default: Console.WriteLine("lines: connect N | disconnect N | start N | back N | escape | wait S | enter P G | disc x y z vx vy vz | hit"); continue;
     }

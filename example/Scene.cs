@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using XInputDotNetPure;
 
-// The game's scene, made in code as Unity would load it, with inspector values that let every job happen.
+// The game's scene, made in code as Unity would load it, with inspector values that let the game be played.
 // The example and the tests share it.
 public class Scene
 {
